@@ -116,8 +116,8 @@ public class LaguManager : MonoBehaviour
 
     string RemoveWhiteSpace(string str)
     {
-        // Only spaces, tabs and LF are stripped. A CR from CRLF files stays in the notation.
-        return str.Replace(" ", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty);
+        // Spaces, tabs, CR and LF are stripped, so CRLF files give the same notation.
+        return str.Replace(" ", string.Empty).Replace("\t", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
     }
 
     IEnumerator LoadData()

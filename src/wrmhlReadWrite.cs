@@ -228,12 +228,12 @@ public class wrmhlWrite : MonoBehaviour
         
     }
 
-    /// <summary>
-    /// This only records the port and enables sending; it never calls set or connect on its device.
-    /// </summary>
     public void SetPort(string port)
     {
         portName = port;
+        myDevice.set(portName, baudRate, ReadTimeout, QueueLenght);
+
+        myDevice.connect();
         ready = true;
     }
 
