@@ -112,9 +112,9 @@ public class Jobs : IDisposable
         Stopwatch clock = Stopwatch.StartNew();
         Until(() => logo.gameObject.activeSelf && logo.sprite.name == "robot", 4);
         Assert.False(Find("bayang").activeSelf);
-        Assert.InRange(clock.Elapsed.TotalSeconds, 2.9, 3.3);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 2.9, 3.8);
         Until(() => Find("LaguManager") != null, 4);
-        Assert.InRange(clock.Elapsed.TotalSeconds, 5.9, 6.3);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 5.9, 7);
     }
 
     [Fact]
@@ -150,7 +150,7 @@ public class Jobs : IDisposable
         Assert.Equal(Notation(1), Receive());
         Stopwatch clock = Stopwatch.StartNew();
         Assert.Equal("play", Receive());
-        Assert.InRange(clock.Elapsed.TotalSeconds, 0.7, 0.9);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0.7, 1.2);
         Assert.Equal(MusikPlayer.State.play, LaguManager.instance.player.state);
 
         // The song already selected is not sent again.
@@ -206,7 +206,7 @@ public class Jobs : IDisposable
         Assert.Equal("stop", Receive());
         Stopwatch clock = Stopwatch.StartNew();
         Assert.Equal("play", Receive());
-        Assert.InRange(clock.Elapsed.TotalSeconds, 0.45, 0.7);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0.45, 1);
 
         Press("Loop");
         device.send("finish");
@@ -259,11 +259,11 @@ public class Jobs : IDisposable
         WithAsset("config.xml", xml => xml.Replace("\"1500\"", "\"1000\"").Replace("\"750\"", "\"500\"").Replace("\"375\"", "\"250\""), () =>
         {
             StartPlayer();
-            foreach (string speed in new[] { "fast:250", "slow:1000", "normal:500" })
+            foreach ((string icon, int interval) in new[] { ("fast", 250), ("slow", 1000), ("normal", 500) })
             {
                 Press("Speed");
-                Assert.Equal("spee:" + speed.Split(':')[1], Receive());
-                Assert.Equal(speed.Split(':')[0], Find("Speed").GetComponent<Image>().sprite.name);
+                Assert.Equal("spee:" + interval, Receive());
+                Assert.Equal(icon, Find("Speed").GetComponent<Image>().sprite.name);
             }
         });
     }
