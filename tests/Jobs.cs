@@ -235,7 +235,7 @@ public class Jobs : IDisposable
         Assert.Equal("play", Receive());
         Engine.input.Enqueue("Escape");
         Assert.False(Engine.Step());
-        Assert.Equal("stop", device.readQueue() ?? Receive());
+        Assert.Equal("stop", Receive());
         string line = File.ResolveLinkTarget("/dev/ttyACM0", true).FullName;
         Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => File.ResolveLinkTarget(fd, true)?.FullName == line);
     }
