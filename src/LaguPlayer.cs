@@ -68,7 +68,9 @@ public class LaguManager : MonoBehaviour
                     print("CURRENT LAGU: " + currentLagu.nama);
                     index = 0;
                 }
-                SelectLagu(listLagu[index].item.id, true);
+                // A list of one song plays it again, as SetLagu ignores the song already selected.
+                if (listLagu[index] == currentLagu) player.Play();
+                else SelectLagu(listLagu[index].item.id, true);
 
                 // for scroll list.
                 AutoScrollList(index);
@@ -123,7 +125,7 @@ public class LaguManager : MonoBehaviour
     IEnumerator LoadData()
     {
         string file = System.IO.Path.Combine(Application.streamingAssetsPath, "GendingList.xml");
-        UnityWebRequest www = UnityWebRequest.Get(file);
+        using UnityWebRequest www = UnityWebRequest.Get(file);
         yield return www.SendWebRequest();
         
         if (www.result != UnityWebRequest.Result.ConnectionError)

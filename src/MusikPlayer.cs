@@ -41,6 +41,7 @@ public class MusikPlayer : MonoBehaviour
 
     public void Play()
     {
+        if (currentLagu == null) return;
         state = State.play;
         currentLagu.item.SetPlayOutline(true);
         arduino.SendData("play");

@@ -33,7 +33,7 @@ public class Arduino: MonoBehaviour
     IEnumerator GetConfig()
     {
         string file = System.IO.Path.Combine(Application.streamingAssetsPath, "config.xml");
-        UnityWebRequest www = UnityWebRequest.Get(file);
+        using UnityWebRequest www = UnityWebRequest.Get(file);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.ConnectionError)
@@ -85,6 +85,7 @@ public class Arduino: MonoBehaviour
         if (ready)
         {
             myDevice.close();
+            ready = false;
         }
     }
 
@@ -118,7 +119,7 @@ public class InitPort : MonoBehaviour
     IEnumerator GetConfig()
     {
         string file = System.IO.Path.Combine(Application.streamingAssetsPath, "config.xml");
-        UnityWebRequest www = UnityWebRequest.Get(file);
+        using UnityWebRequest www = UnityWebRequest.Get(file);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.ConnectionError)

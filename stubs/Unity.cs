@@ -414,7 +414,7 @@ namespace TMPro
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -443,6 +443,10 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
             }
             return new UnityWebRequestAsyncOperation();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
