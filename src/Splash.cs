@@ -29,7 +29,7 @@ public class Splash : MonoBehaviour
     /// </summary>
     IEnumerator Wait()
     {
-        logo.GetComponent<Image>().sprite = logoImage.dravano;
+        logo.sprite = logoImage.dravano;
         bayang.gameObject.SetActive(true);
         logo.gameObject.SetActive(true);
         yield return new WaitForSeconds(2f);
@@ -37,7 +37,7 @@ public class Splash : MonoBehaviour
         logo.gameObject.SetActive(false);
         
         yield return new WaitForSeconds(1f);
-        logo.GetComponent<Image>().sprite = logoImage.robot;
+        logo.sprite = logoImage.robot;
         logo.gameObject.SetActive(true);
         yield return new WaitForSeconds(2f);
         logo.gameObject.SetActive(false);

@@ -31,11 +31,11 @@ public class TopMenu : MonoBehaviour
 		// Any status other than "loop_one" shows the loop_all sprite.
 		if (status == "loop_one")
 		{
-			loopButton.GetComponent<Image>().sprite = loopImage.loop_one;
+			loopButton.sprite = loopImage.loop_one;
 		}
 		else
 		{
-			loopButton.GetComponent<Image>().sprite = loopImage.loop_all;
+			loopButton.sprite = loopImage.loop_all;
 		}
 	}
 
@@ -44,15 +44,15 @@ public class TopMenu : MonoBehaviour
 		// Unknown statuses fall through to the fast sprite.
 		if (status == "slow")
 		{
-			speedButton.GetComponent<Image>().sprite = speedImage.slow;
+			speedButton.sprite = speedImage.slow;
 		}
 		else if (status == "normal")
 		{
-			speedButton.GetComponent<Image>().sprite = speedImage.normal;
+			speedButton.sprite = speedImage.normal;
 		}
 		else
 		{
-			speedButton.GetComponent<Image>().sprite = speedImage.fast;
+			speedButton.sprite = speedImage.fast;
 		}
 	}
 
