@@ -69,7 +69,7 @@ public class MusikPlayer : MonoBehaviour
     {
         // The value cycles loop_one to loop_all and back to loop_one.
         int val = (int)loopMode + 1;
-        if (val > 1) val = (int)LoopMode.loop_one;
+        if (val > (int)LoopMode.loop_all) val = (int)LoopMode.loop_one;
         loopMode = (LoopMode)val;
 
         if (loopMode == LoopMode.loop_one)
@@ -87,7 +87,7 @@ public class MusikPlayer : MonoBehaviour
         // Speed cycles slow, normal, fast, slow. Whatever interval is chosen is sent to the
         // controller.
         int val = (int)speedMode + 1;
-        if (val > 2) val = (int)SpeedMode.slow;
+        if (val > (int)SpeedMode.fast) val = (int)SpeedMode.slow;
         speedMode = (SpeedMode)val;
 
         if (speedMode == SpeedMode.slow)
